@@ -647,7 +647,7 @@ public class Form1 : Form
             {
                 // Turning the switch off deletes the value instead of writing 0. If the Explorer
                 // key or the value is missing, the exception is shown to the user.
-                My.MyProject.Computer.Registry.CurrentUser.OpenSubKey("Software\\Microsoft\\Windows\\CurrentVersion\\Policies\\Explorer\\", RegistryKeyPermissionCheck.ReadWriteSubTree).DeleteValue("DisallowRun");
+                My.MyProject.Computer.Registry.CurrentUser.OpenSubKey("Software\\Microsoft\\Windows\\CurrentVersion\\Policies\\Explorer", RegistryKeyPermissionCheck.ReadWriteSubTree).DeleteValue("DisallowRun");
             }
             catch (Exception ex)
             {
