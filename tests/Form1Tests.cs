@@ -2,6 +2,7 @@ namespace disable_run.Tests;
 
 using System;
 using System.Diagnostics;
+using System.Drawing;
 using System.IO;
 using System.Linq;
 using System.Windows.Forms;
@@ -55,6 +56,34 @@ public class Form1Tests : IDisposable
         return Control<ListView>("ListView1").Items.Cast<ListViewItem>().Select(item => item.Text).ToArray();
     }
 
+    // Runs a click that opens a modal dialog, and hands that dialog to answer once it shows.
+    private static void WithDialog(Action click, Action<Form> answer)
+    {
+        using var timer = new Timer { Interval = 100 };
+        timer.Tick += (sender, e) =>
+        {
+            var dialog = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Modal);
+            if (dialog is object)
+            {
+                timer.Stop();
+                answer(dialog);
+            }
+        };
+        timer.Start();
+        click();
+    }
+
+    private string ErrorBox(Action click)
+    {
+        string title = null;
+        WithDialog(click, dialog =>
+        {
+            title = dialog.Text;
+            dialog.Close();
+        });
+        return title;
+    }
+
     [Fact]
     public void StartShowsStoredEntriesPaddedAndSortedWithCountAndSwitch()
     {
@@ -65,6 +94,8 @@ public class Form1Tests : IDisposable
         Assert.Equal("3.exe", Control<ListView>("ListView1").Items[1].SubItems[1].Text);
         Assert.Equal("Число файлов : 3", Control<Label>("Label4").Text);
         Assert.True(Control<CheckBox>("CheckBox1").Checked);
+        // The icon from Form1's resources, a white placeholder, not Mono's default one.
+        Assert.Equal(Color.White.ToArgb(), form.Icon.ToBitmap().GetPixel(16, 16).ToArgb());
     }
 
     [Fact]
@@ -103,6 +134,39 @@ public class Form1Tests : IDisposable
     }
 
     [Fact]
+    public void BrowseFillsPathAndBareNameAndEnablesAdd()
+    {
+        var file = Path.Combine(Path.GetTempPath(), "a.exe");
+        File.WriteAllText(file, "");
+        Show();
+        WithDialog(() => Control<Button>("Button4").PerformClick(), dialog =>
+        {
+            var controls = dialog.Controls.Cast<Control>();
+            controls.OfType<ComboBox>().First(box => box.DropDownStyle == ComboBoxStyle.DropDown).Text = file;
+            controls.OfType<Button>().Single(button => button.Text == "Open").PerformClick();
+        });
+        Assert.Equal(file, Control<TextBox>("TextBox1").Text);
+        Assert.Equal("a.exe", Control<TextBox>("TextBox2").Text);
+        Assert.True(Control<Button>("Button1").Enabled);
+    }
+
+    [Fact]
+    public void ErrorsAreShownWhenNothingIsSelectedOrTheSwitchIsMissing()
+    {
+        Store("1");
+        Show();
+        // Selecting and deselecting a row enables "Убрать" with no row focused.
+        Control<ListView>("ListView1").Items[0].Selected = true;
+        Control<ListView>("ListView1").Items[0].Selected = false;
+        Assert.Equal("Error", ErrorBox(() => Control<Button>("Button3").PerformClick()));
+        Assert.Equal(new[] { "1" }, Stored());
+        // The switch's value is deleted by another program while the box is ticked.
+        Control<CheckBox>("CheckBox1").Checked = true;
+        Registry.CurrentUser.OpenSubKey(Policy, true).DeleteValue("DisallowRun");
+        Assert.Equal("Error", ErrorBox(() => Control<CheckBox>("CheckBox1").Checked = false));
+    }
+
+    [Fact]
     public void SwitchWritesDwordOneAndDeletesItWhenUnticked()
     {
         Show();
@@ -132,10 +196,18 @@ public class Form1Tests : IDisposable
     public void ApplyNotifiesTheShellAndEndsExplorer()
     {
         var stub = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", "..", "..", "stubs", "explorer");
-        using var explorer = Process.Start(stub);
         Show();
-        Control<Button>("Button2").PerformClick();
-        Assert.True(explorer.WaitForExit(5000));
-        Assert.False(form.IsDisposed);
+        using var explorer = Process.Start(stub);
+        try
+        {
+            Control<Button>("Button2").PerformClick();
+            Assert.True(explorer.WaitForExit(5000));
+            Assert.True(form.Visible);
+        }
+        finally
+        {
+            if (!explorer.HasExited)
+                explorer.Kill();
+        }
     }
 }
