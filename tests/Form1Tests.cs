@@ -38,12 +38,11 @@ public class Form1Tests : IDisposable
         return key.GetValueNames().OrderBy(name => name).ToArray();
     }
 
-    private Form1 Show()
+    private void Show()
     {
         form = new Form1();
         form.Show();
         Application.DoEvents();
-        return form;
     }
 
     private T Control<T>(string name) where T : Control
