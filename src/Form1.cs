@@ -581,7 +581,9 @@ public class Form1 : Form
         {
             ListView1.Items[c].Focused = true;
             // Focusing each row in turn makes FocusedItem the current row. A non-numeric name
-            // throws here, and this method has no catch.
+            // holds no number, so it is passed over.
+            if (!Information.IsNumeric(ListView1.FocusedItem.Text))
+                continue;
             if (i != Conversions.ToInteger(ListView1.FocusedItem.Text))
             {
                 n = i;
@@ -647,7 +649,8 @@ public class Form1 : Form
             {
                 // Turning the switch off deletes the value instead of writing 0. If the Explorer
                 // key or the value is missing, the exception is shown to the user.
-                My.MyProject.Computer.Registry.CurrentUser.OpenSubKey("Software\\Microsoft\\Windows\\CurrentVersion\\Policies\\Explorer", RegistryKeyPermissionCheck.ReadWriteSubTree).DeleteValue("DisallowRun");
+                using var key = My.MyProject.Computer.Registry.CurrentUser.OpenSubKey("Software\\Microsoft\\Windows\\CurrentVersion\\Policies\\Explorer", RegistryKeyPermissionCheck.ReadWriteSubTree);
+                key.DeleteValue("DisallowRun");
             }
             catch (Exception ex)
             {
@@ -671,24 +674,25 @@ public class Form1 : Form
         try
         {
             int m = 0;
-            // If the DisallowRun key does not exist, OpenSubKey returns null and this line throws.
+            // If the DisallowRun key does not exist, OpenSubKey returns null and ValueCount throws.
             // The catch below swallows it, leaving the list empty and the count at 0.
-            var loopTo = checked(My.MyProject.Computer.Registry.CurrentUser.OpenSubKey("Software\\Microsoft\\Windows\\CurrentVersion\\Policies\\Explorer\\DisallowRun", false).ValueCount - 1);
+            using var key = My.MyProject.Computer.Registry.CurrentUser.OpenSubKey("Software\\Microsoft\\Windows\\CurrentVersion\\Policies\\Explorer\\DisallowRun", false);
+            var loopTo = checked(key.ValueCount - 1);
             for (int b = 0, loopTo1 = loopTo; b <= loopTo1; b++)
             {
                 // Names below 10 get a leading zero so the ascending text sort matches numeric
                 // order: "02" sorts before "10", while "2" would sort after it. num() depends on
                 // this ordering.
-                if (Conversions.ToInteger(My.MyProject.Computer.Registry.CurrentUser.OpenSubKey("Software\\Microsoft\\Windows\\CurrentVersion\\Policies\\Explorer\\DisallowRun", true).GetValueNames()[m]) < 10)
-                    s = "0" + My.MyProject.Computer.Registry.CurrentUser.OpenSubKey("Software\\Microsoft\\Windows\\CurrentVersion\\Policies\\Explorer\\DisallowRun", true).GetValueNames()[m];
+                if (Information.IsNumeric(key.GetValueNames()[m]) && Conversions.ToInteger(key.GetValueNames()[m]) < 10)
+                    s = "0" + key.GetValueNames()[m];
                 else
                 {
-                    s = My.MyProject.Computer.Registry.CurrentUser.OpenSubKey("Software\\Microsoft\\Windows\\CurrentVersion\\Policies\\Explorer\\DisallowRun", true).GetValueNames()[m];
+                    s = key.GetValueNames()[m];
                 }
 
                 // Column two shows the stored file name. It is added through late binding on the
                 // row's SubItems collection.
-                NewLateBinding.LateCall(ListView1.Items.Add(s).SubItems, null, "Add", new object[] { RuntimeHelpers.GetObjectValue(My.MyProject.Computer.Registry.CurrentUser.OpenSubKey("Software\\Microsoft\\Windows\\CurrentVersion\\Policies\\Explorer\\DisallowRun", true).GetValue(My.MyProject.Computer.Registry.CurrentUser.OpenSubKey("Software\\Microsoft\\Windows\\CurrentVersion\\Policies\\Explorer\\DisallowRun", true).GetValueNames()[m])) }, null, null, null, true);
+                NewLateBinding.LateCall(ListView1.Items.Add(s).SubItems, null, "Add", new object[] { RuntimeHelpers.GetObjectValue(key.GetValue(key.GetValueNames()[m])) }, null, null, null, true);
                 m = checked(m + 1);
             }
         }
@@ -746,7 +750,7 @@ public class Form1 : Form
         {
             // This undoes the padding from load_all: "05" becomes "5", the real value name. Only
             // names below 10 are touched, so a name like "10" keeps its zero.
-            if (Conversions.ToInteger(ListView1.FocusedItem.Text) < 10)
+            if (Information.IsNumeric(ListView1.FocusedItem.Text) && Conversions.ToInteger(ListView1.FocusedItem.Text) < 10)
                 s = Strings.Replace(ListView1.FocusedItem.Text, "0", "", 1, -1, CompareMethod.Binary);
             else
             {
@@ -755,7 +759,8 @@ public class Form1 : Form
 
             // Any failure here is reported as "select an item". That includes having no focused
             // row, which makes FocusedItem null.
-            My.MyProject.Computer.Registry.CurrentUser.OpenSubKey("Software\\Microsoft\\Windows\\CurrentVersion\\Policies\\Explorer\\DisallowRun", RegistryKeyPermissionCheck.ReadWriteSubTree).DeleteValue(s);
+            using var key = My.MyProject.Computer.Registry.CurrentUser.OpenSubKey("Software\\Microsoft\\Windows\\CurrentVersion\\Policies\\Explorer\\DisallowRun", RegistryKeyPermissionCheck.ReadWriteSubTree);
+            key.DeleteValue(s);
         }
         catch (Exception ex)
         {
