@@ -57,7 +57,7 @@ public class Form1 : Form
 
     [AccessedThroughProperty("Button5")]
     private Button _Button5;
-    private const long SHCNE_ASSOCCHANGED = 0x8000000L;
+    private const uint SHCNE_ASSOCCHANGED = 0x8000000U;
     private const uint SHCNF_IDLIST = 0U;
     private int n;
 
@@ -735,9 +735,8 @@ public class Form1 : Form
 
     private void Button2_Click(object sender, EventArgs e)
     {
-        // 0x8000000 is SHCNE_ASSOCCHANGED with no items. It tells the shell that associations
-        // changed before the shell is restarted.
-        SHChangeNotify(0x8000000, 0U, IntPtr.Zero, IntPtr.Zero);
+        // Tells the shell that associations changed, with no items, before the shell is restarted.
+        SHChangeNotify(SHCNE_ASSOCCHANGED, SHCNF_IDLIST, IntPtr.Zero, IntPtr.Zero);
         // Only the first process named explorer is killed, and Windows normally starts the shell
         // again. If no such process exists, indexing [0] throws.
         Process.GetProcessesByName("explorer")[0].Kill();
