@@ -618,21 +618,16 @@ public class Form1 : Form
     /// name. Errors are shown in a message box and not rethrown, so callers carry on, and
     /// Button1_Click still reloads the list.
     /// </summary>
-    public void reg_wr(string path, string name, string keys, RegistryValueKind type)
+    public void reg_wr(string path, string name, string value, RegistryValueKind type)
     {
-        string values;
-        string p = path;
-        string n = name;
-        values = keys;
         try
         {
-            My.MyProject.Computer.Registry.SetValue(p, n, values, type);
+            My.MyProject.Computer.Registry.SetValue(path, name, value, type);
         }
         catch (Exception ex)
         {
             ProjectData.SetProjectError(ex);
-            var ab1 = ex;
-            Interaction.MsgBox(ab1.Message, MsgBoxStyle.Critical, "Error");
+            Interaction.MsgBox(ex.Message, MsgBoxStyle.Critical, "Error");
             ProjectData.ClearProjectError();
         }
     }
@@ -655,8 +650,7 @@ public class Form1 : Form
             catch (Exception ex)
             {
                 ProjectData.SetProjectError(ex);
-                var ab = ex;
-                Interaction.MsgBox(ab.Message, MsgBoxStyle.Critical, "Error");
+                Interaction.MsgBox(ex.Message, MsgBoxStyle.Critical, "Error");
                 ProjectData.ClearProjectError();
             }
         }
@@ -699,7 +693,6 @@ public class Form1 : Form
         catch (Exception ex)
         {
             ProjectData.SetProjectError(ex);
-            var ab = ex;
             ProjectData.ClearProjectError();
         }
 
@@ -728,7 +721,6 @@ public class Form1 : Form
         catch (Exception ex)
         {
             ProjectData.SetProjectError(ex);
-            var ab = ex;
             ProjectData.ClearProjectError();
         }
     }
@@ -764,7 +756,6 @@ public class Form1 : Form
         catch (Exception ex)
         {
             ProjectData.SetProjectError(ex);
-            var ab = ex;
             Interaction.MsgBox("Выберите объект", MsgBoxStyle.Critical, "Error");
             ProjectData.ClearProjectError();
         }
