@@ -87,8 +87,7 @@ public class Form1 : Form
             if (__ENCList.Count == __ENCList.Capacity)
             {
                 int index = 0;
-                var loopTo = __ENCList.Count - 1;
-                for (int i = 0, loopTo1 = loopTo; i <= loopTo1; i++)
+                for (int i = 0; i < __ENCList.Count; i++)
                 {
                     var wref = __ENCList[i];
                     if (wref.IsAlive)
@@ -576,8 +575,7 @@ public class Form1 : Form
     public void num()
     {
         int i = 1;
-        var loopTo = checked(ListView1.Items.Count - 1);
-        for (int c = 0, loopTo1 = loopTo; c <= loopTo1; c++)
+        for (int c = 0; c < ListView1.Items.Count; c++)
         {
             ListView1.Items[c].Focused = true;
             // Focusing each row in turn makes FocusedItem the current row. A non-numeric name
@@ -667,12 +665,10 @@ public class Form1 : Form
         string s = "";
         try
         {
-            int m = 0;
             // If the DisallowRun key does not exist, OpenSubKey returns null and ValueCount throws.
             // The catch below swallows it, leaving the list empty and the count at 0.
             using var key = My.MyProject.Computer.Registry.CurrentUser.OpenSubKey("Software\\Microsoft\\Windows\\CurrentVersion\\Policies\\Explorer\\DisallowRun", false);
-            var loopTo = checked(key.ValueCount - 1);
-            for (int b = 0, loopTo1 = loopTo; b <= loopTo1; b++)
+            for (int m = 0; m < key.ValueCount; m++)
             {
                 // Names below 10 get a leading zero so the ascending text sort matches numeric
                 // order: "02" sorts before "10", while "2" would sort after it. num() depends on
@@ -687,7 +683,6 @@ public class Form1 : Form
                 // Column two shows the stored file name. It is added through late binding on the
                 // row's SubItems collection.
                 NewLateBinding.LateCall(ListView1.Items.Add(s).SubItems, null, "Add", new object[] { RuntimeHelpers.GetObjectValue(key.GetValue(key.GetValueNames()[m])) }, null, null, null, true);
-                m = checked(m + 1);
             }
         }
         catch (Exception ex)
