@@ -1,4 +1,3 @@
-#pragma warning disable
 namespace disable_run;
 
 using System;
@@ -17,7 +16,7 @@ using Microsoft.Win32;
 [DesignerGenerated()]
 public class Form1 : Form
 {
-    private IContainer components;
+    private IContainer components = null;
 
     [AccessedThroughProperty("Button1")]
     private Button _Button1;
