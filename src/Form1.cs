@@ -664,24 +664,24 @@ public class Form1 : Form
         string s = "";
         try
         {
-            // If the DisallowRun key does not exist, OpenSubKey returns null and ValueCount throws.
-            // The catch below swallows it, leaving the list empty and the count at 0.
+            // If the DisallowRun key does not exist, OpenSubKey returns null and GetValueNames
+            // throws. The catch below swallows it, leaving the list empty and the count at 0.
             using var key = My.MyProject.Computer.Registry.CurrentUser.OpenSubKey("Software\\Microsoft\\Windows\\CurrentVersion\\Policies\\Explorer\\DisallowRun", false);
-            for (int m = 0; m < key.ValueCount; m++)
+            foreach (var name in key.GetValueNames())
             {
                 // Names below 10 get a leading zero so the ascending text sort matches numeric
                 // order: "02" sorts before "10", while "2" would sort after it. num() depends on
                 // this ordering.
-                if (Information.IsNumeric(key.GetValueNames()[m]) && Conversions.ToInteger(key.GetValueNames()[m]) < 10)
-                    s = "0" + key.GetValueNames()[m];
+                if (Information.IsNumeric(name) && Conversions.ToInteger(name) < 10)
+                    s = "0" + name;
                 else
                 {
-                    s = key.GetValueNames()[m];
+                    s = name;
                 }
 
                 // Column two shows the stored file name. It is added through late binding on the
                 // row's SubItems collection.
-                NewLateBinding.LateCall(ListView1.Items.Add(s).SubItems, null, "Add", new object[] { RuntimeHelpers.GetObjectValue(key.GetValue(key.GetValueNames()[m])) }, null, null, null, true);
+                NewLateBinding.LateCall(ListView1.Items.Add(s).SubItems, null, "Add", new object[] { RuntimeHelpers.GetObjectValue(key.GetValue(name)) }, null, null, null, true);
             }
         }
         catch (Exception ex)
